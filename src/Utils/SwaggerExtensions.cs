@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.OpenApi.Models;
 using Swashbuckle.AspNetCore.Swagger;
@@ -57,7 +58,7 @@ namespace Melrinix.Common.RESTAPI.Utils
         public static void SetSwaggerUI(SwaggerUIOptions options, string title, double version)
         {
             options.DefaultModelsExpandDepth(-1);
-            options.SwaggerEndpoint("/swagger/v1/swagger.json", $"Melrinix.{title} v{version}");
+            options.SwaggerEndpoint($"/swagger/v{version}/swagger.json", $"Melrinix.{title} v{version}");
         }
 
     }

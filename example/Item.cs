@@ -1,0 +1,4 @@
+namespace Melrinix.Example
+{
+    public record Item(int Id, string Name);
+}
