@@ -8,8 +8,8 @@ namespace Melrinix.Common.RESTAPI.Controllers
     [ApiController]
     [Produces("application/json")]
     [Consumes("application/json")]
-    [ProducesResponseType(200)]
-    [ProducesResponseType(400)]
+    [ProducesResponseType(StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public abstract class OurControllerBase : ControllerBase
     {
         protected ActionResult Perform(object param, Func<object, ActionResult> func)
@@ -47,14 +47,14 @@ namespace Melrinix.Common.RESTAPI.Controllers
         #region privates
         private ObjectResult GetHttpExceptionResponse(BadHttpRequestException ex)
         {
-            if (ex.StatusCode == 404)
-                return Problem(statusCode: 404, title: "Not found");
-            if (ex.StatusCode == 401)
-                return Problem(statusCode: 401, title: "Unauthorized");
-            if (ex.StatusCode == 403)
-                return Problem(statusCode: 403, title: "Forbidden");
-            if (ex.StatusCode == 406)
-                return Problem(statusCode: 406, title: "Not Acceptable");
+            if (ex.StatusCode == StatusCodes.Status404NotFound)
+                return Problem(statusCode: StatusCodes.Status404NotFound, title: "Not found");
+            if (ex.StatusCode == StatusCodes.Status401Unauthorized)
+                return Problem(statusCode: StatusCodes.Status401Unauthorized, title: "Unauthorized");
+            if (ex.StatusCode == StatusCodes.Status403Forbidden)
+                return Problem(statusCode: StatusCodes.Status403Forbidden, title: "Forbidden");
+            if (ex.StatusCode == StatusCodes.Status406NotAcceptable)
+                return Problem(statusCode: StatusCodes.Status406NotAcceptable, title: "Not Acceptable");
             return Problem(ex.Message, statusCode: ex.StatusCode);
         }
         private ObjectResult GetExceptionResponse(Exception ex)
@@ -62,7 +62,7 @@ namespace Melrinix.Common.RESTAPI.Controllers
             var message = ex.Message;
             if (ex.InnerException != null)
                 message += ex.InnerException.Message;
-            return Problem(message, statusCode: 400, title: "Error");
+            return Problem(message, statusCode: StatusCodes.Status400BadRequest, title: "Error");
         }
         #endregion
     }
