@@ -20,11 +20,11 @@ namespace Melrinix.Common.RESTAPI.Attributes
 
         public void OnAuthorization(AuthorizationFilterContext context)
         {
-            var isAppPakageUsed = context.HttpContext.Request.Headers.TryGetValue("App-Package", out StringValues headerValues);
-            var IsTokenNotFound = !(context.HttpContext.Items.ContainsKey("Token") || (context.HttpContext.Items.ContainsKey("AppAccessToken") && !context.HttpContext.Items.ContainsKey("UserToken"))) && !isAppPakageUsed;
-            var IsPackageKeyNotFound = isAppPakageUsed && !PackagesKeys.Intersect(headerValues).Any();
+            var isAppPackageUsed = context.HttpContext.Request.Headers.TryGetValue("App-Package", out StringValues headerValues);
+            var isTokenNotFound = !(context.HttpContext.Items.ContainsKey("Token") || (context.HttpContext.Items.ContainsKey("AppAccessToken") && !context.HttpContext.Items.ContainsKey("UserToken"))) && !isAppPackageUsed;
+            var isPackageKeyNotFound = isAppPackageUsed && !PackagesKeys.Intersect(headerValues).Any();
 
-            if (IsTokenNotFound || IsPackageKeyNotFound)
+            if (isTokenNotFound || isPackageKeyNotFound)
                 context.Result = _unauthorizedResult;
         }
     }

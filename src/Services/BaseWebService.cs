@@ -103,10 +103,10 @@ namespace Melrinix.Common.RESTAPI.Services
         {
             if (token.Contains(':'))
             {
-                var ThirdPartyAppTokens = token.Split(":");
+                var thirdPartyAppTokens = token.Split(":");
                 Client.DefaultRequestHeaders.Authorization = null;
-                RefreshHeader("AccessToken", ThirdPartyAppTokens[0]);
-                RefreshHeader("UserToken", ThirdPartyAppTokens[1]);
+                RefreshHeader("AccessToken", thirdPartyAppTokens[0]);
+                RefreshHeader("UserToken", thirdPartyAppTokens[1]);
             }
             else
                 Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
