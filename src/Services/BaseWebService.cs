@@ -65,9 +65,7 @@ namespace Melrinix.Common.RESTAPI.Services
                     PropertyNamingPolicy = JsonNamingPolicy.CamelCase
                 };
 
-                T dto = string.IsNullOrEmpty(content) ? default : JsonSerializer.Deserialize<T>(content, serializationOptions);
-
-                return dto;
+                return string.IsNullOrEmpty(content) ? default : JsonSerializer.Deserialize<T>(content, serializationOptions);
             }
 
             throw new Exception(content);
