@@ -72,7 +72,7 @@ namespace Melrinix.Common.RESTAPI.Services
         }
         protected virtual async Task<(bool IsSuccessful, string Content)> GetResponseContent(Task<HttpResponseMessage> request)
         {
-            var response = await request;
+            using var response = await request;
             var content = await response.Content.ReadAsStringAsync();
             return (response.IsSuccessStatusCode, content);
         }
